@@ -217,6 +217,11 @@ namespace edRemoteWindow
             }
         }
 
+        public void Toggle3DExpMenuState(bool isloggedin)
+        {
+            DocProps.Is3DExpLoggedIn = isloggedin;
+        }
+
         //On Close Window Click 
         public void CloseOrExit(SceneMain.ExitOrCloseDelegate iDel)
         {
@@ -553,6 +558,133 @@ namespace edRemoteWindow
             if (mViewMgr != null)
             {
                 mViewMgr.Redo();
+            }
+        }
+
+        public void SaveCmdExecuted(object sender, ExecutedRoutedEventArgs e)
+        {
+            if (mDoc != null)
+            {
+                mDoc.Save();
+            }
+        }
+
+        public void SaveAsCmdExecuted(object sender, ExecutedRoutedEventArgs e)
+        {
+            if (mDoc != null)
+            {
+                SaveFileDialog dlg = new SaveFileDialog();
+                dlg.FileName = System.IO.Path.GetFileName(mDoc.FileName);
+                dlg.DefaultExt = System.IO.Path.GetExtension(mDoc.FileName);
+                if (dlg.ShowDialog(this) == true)
+                {
+                    mDoc.SaveAs(dlg.FileName);
+                }
+            }
+        }
+
+        public void OnPrintCmdExecuted(object sender, ExecutedRoutedEventArgs e)
+        {
+            if (mDoc != null)
+            {
+                mDoc.Print();
+            }
+        }
+
+        public void OnFilePageSetup(object sender, RoutedEventArgs e)
+        {
+            if (mDoc != null)
+            {
+                mDoc.PageSetup();
+            }
+        }
+
+        void OpRotateClick(object sender, RoutedEventArgs e)
+        {
+            if (mViewMgr != null)
+            {
+                mViewMgr.CurrentOperator = (int)IEdw_ViewingMgr.Operators.OP_Rotate;
+            }
+        }
+
+        void wireframeClick(object sender, RoutedEventArgs e)
+        {
+            if (mViewMgr != null)
+            {
+                mViewMgr.CurrentRenderMode = (int)IEdw_ViewingMgr.RenderModes.WireFrame;
+            }
+        }
+
+        void CommentReplyClick(object sender, RoutedEventArgs e)
+        {
+            BtbControl.Markup.MarkupVM.MarkupSVC.ReplyToSelectedComment();
+        }
+
+        void Test3DViewerClick(object sender, RoutedEventArgs e)
+        {
+            if (mDoc != null)
+            {
+                EdwApp.Show3DViewer(mDoc);
+            }
+        }
+
+        // The online platform: signing in switches the 3DExp entries of every window on or off, and
+        // the other entries act only while signed in.
+        void Expl3DExpLoginClick(object sender, RoutedEventArgs e)
+        {
+            ToggleAll3DExpMenuState(EdwApp.LogIn3DExp());
+        }
+
+        void Expl3DExpLogOffClick(object sender, RoutedEventArgs e)
+        {
+            ToggleAll3DExpMenuState(false);
+        }
+
+        void m3DExpClick(object sender, RoutedEventArgs e)
+        {
+            if (DocProps.Is3DExpLoggedIn)
+            {
+                EdwApp.Open3DExp("3DExp", mDoc);
+            }
+        }
+
+        void Expl3DExpOpenClick(object sender, RoutedEventArgs e)
+        {
+            if (DocProps.Is3DExpLoggedIn)
+            {
+                EdwApp.Open3DExp("Open", mDoc);
+            }
+        }
+
+        void Expl3DExpSaveClick(object sender, RoutedEventArgs e)
+        {
+            if (DocProps.Is3DExpLoggedIn)
+            {
+                EdwApp.Open3DExp("Save", mDoc);
+            }
+        }
+
+        void Expl3DExpSaveAsNewClick(object sender, RoutedEventArgs e)
+        {
+            if (DocProps.Is3DExpLoggedIn)
+            {
+                EdwApp.Open3DExp("SaveAsNew", mDoc);
+            }
+        }
+
+        void Expl3DExpLaunchdbClick(object sender, RoutedEventArgs e)
+        {
+            if (DocProps.Is3DExpLoggedIn)
+            {
+                EdwApp.Open3DExp("LaunchDB", mDoc);
+            }
+        }
+
+        void SWYMClick(object sender, RoutedEventArgs e)
+        {
+            if (DocProps.Is3DExpLoggedIn)
+            {
+                EdwApp.Open3DExp("SWYM", mDoc);
             }
         }
 
