@@ -121,7 +121,7 @@ namespace edLib
         public bool Is_FileOpenDlg;
         public bool IsRenderSystem;
         public string mFileBeingOpened;
-        public WindowState mStateBeforeMin = WindowState.Normal;
+        public WindowState mStateBeforeMin;
         public Point mTB_MainWindowXYPos;
         public Point mTB_MainWindowWidthHeight;
         public bool IsInDrag;
