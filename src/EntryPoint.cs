@@ -131,6 +131,7 @@ namespace edRemoteWindow
                 {
                     EventLog.WriteEntry("edRemoteWindow", ex.ToString(), EventLogEntryType.Error);
                 }
+                Trace.WriteLine(ex.ToString(), "edRemoteWindow");
                 // Abort rather than Close, because the host may be in a faulted or half-open
                 // state.
                 selfHost?.Abort();
@@ -144,7 +145,7 @@ namespace edRemoteWindow
                 EventLog.WriteEntry("edRemoteWindow", string.Format("SelfHost Faulted port {0}", _port), EventLogEntryType.Error);
             }
 
-            Trace.WriteLine("edRemoteWindow", "SelfHost Faulted port");
+            Trace.WriteLine(string.Format("SelfHost Faulted port {0}", _port), "edRemoteWindow");
         }
     }
 }

@@ -231,9 +231,11 @@ namespace edRemoteWindow
         //On Close Tab
         public void CloseTab()
         {
-            // Requires mDoc and mSceneWindow; mDoc is set to null further down, so a second call
-            // has no document to work with. In remote mode the warning watermark is switched back
+            // Requires mDoc and mSceneWindow; mDoc is set to null further down, so a call with no
+            // document open does nothing. In remote mode the warning watermark is switched back
             // on, undoing the switch made before opening.
+            if (mDoc == null)
+                return;
             if (BaseWindow.IsRemote == true)
             {
                 BaseWindow.EdwApp.GetOptions().SetAlwaysShowWarningWatermark(1);
@@ -418,7 +420,7 @@ namespace edRemoteWindow
         {
             TurnOffAllViewDialogs(null);
 
-            if (mDoc.isAssembly)
+            if (mDoc != null && mDoc.isAssembly)
             {
                 BtbControl.Components.mRenderGroup = (int)Components.ComponentsRender.COMPONENTS_DEFAULT_WIREFRAME;
                 BtbControl.Components.TtHideShow.IsChecked = false;
@@ -474,9 +476,9 @@ namespace edRemoteWindow
             }
 
             // Cannot open .markup file directly
-            if (string.Compare(System.IO.Path.GetExtension(filename), ".markup") == 0)
+            if (string.Compare(System.IO.Path.GetExtension(filename), ".markup", StringComparison.OrdinalIgnoreCase) == 0)
             {
-                // The comparison is case-sensitive, and an empty name has an empty extension and
+                // The comparison ignores case, and an empty name has an empty extension and
                 // passes through.
                 EModelMessageBox.Show(App.GetResourceString(ResourceStrings.STR_CANNOT_OPEN_MARKUP_DIRECTLY), "eDrawings",
                     System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.None, null);
@@ -1029,6 +1031,13 @@ namespace edRemoteWindow
                 if (BaseWindow.IsRemote == false)
                 {
                     System.Diagnostics.EventLog.WriteEntry("edRemoteWindow", exc.ToString(), EventLogEntryType.Error);
+                }
+                else
+                {
+                    // The host could not be read, e.g. it has already exited: with no host name
+                    // the monitor ends its loop at once and closes this window.
+                    Trace.WriteLine(exc.ToString(), "edRemoteWindow");
+                    new Thread(new ThreadStart(MonitorRemoteWindowExe)).Start();
                 }
             }
         }

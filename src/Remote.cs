@@ -34,10 +34,10 @@ namespace edRemoteWindow
         private static edLib.SceneMain _currentScene = null;
 
         /// <summary>
-        /// True only while the queued open callback runs on the dispatcher. Loading() and
-        /// LoadSuccess() read it from service threads.
+        /// True from an open call until its queued open callback ends on the dispatcher. Loading()
+        /// and LoadSuccess() read it from service threads.
         /// </summary>
-        private static bool _loading = false;
+        private static volatile bool _loading = false;
 
         public static List<Window> AllWindows
         {
@@ -273,6 +273,7 @@ namespace edRemoteWindow
                 CloseFile(parentPtr);
             }
 
+            _loading = true;
             var thread = new System.Threading.Thread(() => 
             {
                 OpenThread(filePath, parentPtr, read_only);
@@ -291,8 +292,7 @@ namespace edRemoteWindow
             {
                 try
                 {
-                    // _loading only turns true once this callback starts. Between OpenFile
-                    // returning and this point, Loading() still reports false.
+                    // Set again, in case an earlier open's callback cleared it meanwhile.
                     _loading = true;
                     _currentScene = MainWindow.Instance.OpenFile(filePath, false, read_only, false, parentPtr);
                     // A null scene leaves _currentScene null, so LoadSuccess() reports false. The
@@ -351,6 +351,7 @@ namespace edRemoteWindow
                 CloseFile(parentPtr);
             }
 
+            _loading = true;
             var thread = new System.Threading.Thread(() =>
             {
                 OpenAndResizeThread(filePath, x, y, width, height, parentPtr, read_only);
