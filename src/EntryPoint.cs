@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.ServiceModel;
 using System.Threading;
 using System.Windows;
-using Microsoft.VisualBasic.ApplicationServices;
 
 namespace edRemoteWindow
 {
@@ -122,7 +121,7 @@ namespace edRemoteWindow
                 // shutdown.
                 manager = new edLib.SingleInstanceManager(false);
                 Trace.WriteLine("SingleInstanceManager created", "edRemoteWindow");
-                ((WindowsFormsApplicationBase)manager).Run(args);
+                manager.Run(args);
                 Trace.WriteLine("SingleInstanceManager started", "edRemoteWindow");
             }
             catch (Exception ex)

@@ -173,8 +173,8 @@ namespace edRemoteWindow
             if (loaded_scene_window.LoadSuccess == false)
             {
                 main_window.CloseOrExit(new SceneMain.ExitOrCloseDelegate(main_window.CloseTab));
-                ((Window)main_window.mSceneWindow).Hide();
-                ((BaseWindow)main_window).MainTabControl.Items.Remove(((BaseWindow)main_window).MainTabControl.SelectedItem);
+                main_window.mSceneWindow.Hide();
+                main_window.MainTabControl.Items.Remove(main_window.MainTabControl.SelectedItem);
             }
             else
             {
@@ -273,7 +273,7 @@ namespace edRemoteWindow
                 mainWindowCollection.Remove(this);
                 mIsClosing = true;
                 this.Close();
-                ((BaseWindow)mainWindowCollection[mainWindowCollection.Count - 1]).Activate();
+                mainWindowCollection[mainWindowCollection.Count - 1].Activate();
             }
 
             if (ScenesPerMainWindow.Count == 0)
@@ -1185,7 +1185,7 @@ namespace edRemoteWindow
                 // A minimised window is hidden entirely; RestoreIfMinimized calls Show again
                 // before restoring it.
                 case WM_SIZE:
-                    MainWindow main_window = (MainWindow)(BaseWindow)((Window)System.Windows.Interop.HwndSource.FromHwnd(hwnd).RootVisual);
+                    MainWindow main_window = (MainWindow)System.Windows.Interop.HwndSource.FromHwnd(hwnd).RootVisual;
                     if (wParam.ToInt32() == SIZE_MINIMIZED && main_window != null)
                     {
                         main_window.Hide();
@@ -1222,7 +1222,7 @@ namespace edRemoteWindow
                 // Runs once a user move or resize ends. The final bounds become the restore
                 // rectangle that UnMaximizeCoreCode applies later.
                 case WM_EXITSIZEMOVE:
-                    MainWindow main_wind = (MainWindow)(BaseWindow)((Window)System.Windows.Interop.HwndSource.FromHwnd(hwnd).RootVisual);
+                    MainWindow main_wind = (MainWindow)System.Windows.Interop.HwndSource.FromHwnd(hwnd).RootVisual;
                     if (main_wind != null)
                     {
                         main_wind.mMainWindowXYPos.X = main_wind.Left;
@@ -1247,7 +1247,7 @@ namespace edRemoteWindow
                             IntPtr sceneHandle = new WindowInteropHelper(scenewindow.GetMainWindow).Handle;
                             if (sceneHandle == hwnd)
                             {
-                                if (((Window)scenewindow.GetMainWindow).WindowState == WindowState.Maximized)
+                                if (scenewindow.GetMainWindow.WindowState == WindowState.Maximized)
                                 {
                                     ((MainWindow)scenewindow.GetMainWindow).MaximiseCoreCode(false);
                                 }
