@@ -1087,8 +1087,7 @@ namespace edRemoteWindow
                     MainWindow.Instance.Close();
                     // The process is killed outright, so it ends even though this foreground
                     // thread and the dispatcher would otherwise keep it running.
-                    System.Diagnostics.Process curr_proc = System.Diagnostics.Process.GetCurrentProcess();
-                    curr_proc.Kill();
+                    System.Diagnostics.Process.GetCurrentProcess().Kill();
                 }
                 catch (Exception e)
                 {
@@ -1593,8 +1592,7 @@ namespace edRemoteWindow
         {
             // Closes the service host, then kills the process, so no Closed handlers run.
             EntryPoint.selfHost?.Close();
-            System.Diagnostics.Process curr_proc = System.Diagnostics.Process.GetCurrentProcess();
-            curr_proc.Kill();
+            System.Diagnostics.Process.GetCurrentProcess().Kill();
         }
 
         private void ShowButtonsButton_Click(object sender, RoutedEventArgs e)
