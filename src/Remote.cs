@@ -439,11 +439,11 @@ namespace edRemoteWindow
                     List<Window> removeWindows = new List<Window>();
                     foreach (var window in _allWindows)
                     {
-                        foreach (var baseWnd in window.OwnedWindows)
+                        foreach (var ownedWindow in window.OwnedWindows)
                         {
-                            if (baseWnd is edLib.BaseWindow bg)
+                            if (ownedWindow is edLib.BaseWindow baseWnd)
                             {
-                                bg.CloseTabCallback();
+                                baseWnd.CloseTabCallback();
                                 // A window is added once for each owned BaseWindow. Each Remove
                                 // below takes out one occurrence.
                                 removeWindows.Add(window);
@@ -451,9 +451,9 @@ namespace edRemoteWindow
                         }
                     }
 
-                    foreach (var baseWnd in removeWindows)
+                    foreach (var window in removeWindows)
                     {
-                        _ = _allWindows.Remove(baseWnd);
+                        _ = _allWindows.Remove(window);
                     }
                 }
                 catch (Exception e)
@@ -524,7 +524,7 @@ namespace edRemoteWindow
             {
                 // A separate thread performs a synchronous Invoke. Join blocks the caller until
                 // the values are copied into ret.
-                var process = new System.Threading.Thread(new System.Threading.ThreadStart(() =>
+                var thread = new System.Threading.Thread(new System.Threading.ThreadStart(() =>
                 {
                     MainWindow.Instance.Dispatcher.Invoke(new Action(() =>
                     {
@@ -540,8 +540,8 @@ namespace edRemoteWindow
                 }
                 ));
 
-                process.Start();
-                process.Join();
+                thread.Start();
+                thread.Join();
             }
             catch (Exception e)
             {
