@@ -1020,10 +1020,6 @@ namespace edRemoteWindow
                     // reads, so the comparison ignores case. It must be set before the thread
                     // starts, because an empty name ends the loop at once.
                     parentProcessName = System.Diagnostics.Process.GetProcessById(EntryPoint.remoteProcessId).ProcessName.ToLower();
-
-                    // Started only when this window is hosted remotely.
-                    Thread monitorExe = new Thread(new ThreadStart(MonitorRemoteWindowExe));
-                    monitorExe.Start();
                 }
             }
             catch (Exception exc)
@@ -1037,8 +1033,14 @@ namespace edRemoteWindow
                     // The host could not be read, e.g. it has already exited: with no host name
                     // the monitor ends its loop at once and closes this window.
                     Trace.WriteLine(exc.ToString(), "edRemoteWindow");
-                    new Thread(new ThreadStart(MonitorRemoteWindowExe)).Start();
                 }
+            }
+
+            // Started only when this window is hosted remotely.
+            if (BaseWindow.IsRemote == true)
+            {
+                Thread monitorExe = new Thread(new ThreadStart(MonitorRemoteWindowExe));
+                monitorExe.Start();
             }
         }
         /// <summary>
