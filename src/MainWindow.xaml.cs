@@ -642,52 +642,42 @@ namespace edRemoteWindow
             ToggleAll3DExpMenuState(false);
         }
 
-        void m3DExpClick(object sender, RoutedEventArgs e)
+        void Open3DExpIfLoggedIn(string request)
         {
             if (DocProps.Is3DExpLoggedIn)
             {
-                EdwApp.Open3DExp("3DExp", mDoc);
+                EdwApp.Open3DExp(request, mDoc);
             }
+        }
+
+        void m3DExpClick(object sender, RoutedEventArgs e)
+        {
+            Open3DExpIfLoggedIn("3DExp");
         }
 
         void Expl3DExpOpenClick(object sender, RoutedEventArgs e)
         {
-            if (DocProps.Is3DExpLoggedIn)
-            {
-                EdwApp.Open3DExp("Open", mDoc);
-            }
+            Open3DExpIfLoggedIn("Open");
         }
 
         void Expl3DExpSaveClick(object sender, RoutedEventArgs e)
         {
-            if (DocProps.Is3DExpLoggedIn)
-            {
-                EdwApp.Open3DExp("Save", mDoc);
-            }
+            Open3DExpIfLoggedIn("Save");
         }
 
         void Expl3DExpSaveAsNewClick(object sender, RoutedEventArgs e)
         {
-            if (DocProps.Is3DExpLoggedIn)
-            {
-                EdwApp.Open3DExp("SaveAsNew", mDoc);
-            }
+            Open3DExpIfLoggedIn("SaveAsNew");
         }
 
         void Expl3DExpLaunchdbClick(object sender, RoutedEventArgs e)
         {
-            if (DocProps.Is3DExpLoggedIn)
-            {
-                EdwApp.Open3DExp("LaunchDB", mDoc);
-            }
+            Open3DExpIfLoggedIn("LaunchDB");
         }
 
         void SWYMClick(object sender, RoutedEventArgs e)
         {
-            if (DocProps.Is3DExpLoggedIn)
-            {
-                EdwApp.Open3DExp("SWYM", mDoc);
-            }
+            Open3DExpIfLoggedIn("SWYM");
         }
 
         public void RestoreIfMinimized()
